@@ -20,10 +20,12 @@ namespace ねとラジカセ_ {
         /// <summary>キューにデータを格納する</summary>
         /// <param name="data">キューに格納するデータ</param>
         public void Enqueue(WriteQueue data) {
-            // Called from recording threads while FileWrite dequeues on another thread; the queue
-            // and counter have no lock.
-            queue.Enqueue(data);
-            buffer += data.Data.Length;
+            // Called from recording threads while FileWrite dequeues on another thread, so the
+            // queue and counter are locked.
+            lock (queue) {
+                queue.Enqueue(data);
+                buffer += data.Data.Length;
+            }
             // Each warning fires only once until FileWrite starts again and clears the flags.
             if (queue.Count > 25 && !queueOver) {
                 if (QueueOver != null) { QueueOver(this, EventArgs.Empty); }
@@ -56,8 +58,11 @@ namespace ねとラジカセ_ {
             // written.
             while (inf || queue.Count > 0) {
                 if (queue.Count > 0) {
-                    WriteQueue dq = queue.Dequeue();
-                    buffer -= dq.Data.Length;
+                    WriteQueue dq;
+                    lock (queue) {
+                        dq = queue.Dequeue();
+                        buffer -= dq.Data.Length;
+                    }
                     try {
                         // Opened for appending, because each recording is written as a series of
                         // chunks to the same file.

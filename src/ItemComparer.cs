@@ -74,9 +74,10 @@ namespace ねとラジカセ_ {
                         if (!string.IsNullOrEmpty(y.tims)) { cmpTims2 = DateTime.Parse(y.tims); }
                     }
                     catch { }
-                    // Compares elapsed time, so ascending order puts the newest first.
-                    if (!reverse) { return (DateTime.Now - cmpTims1).CompareTo((DateTime.Now - cmpTims2)); }
-                    else { return (DateTime.Now - cmpTims2).CompareTo(DateTime.Now - cmpTims1); }
+                    // Compares the times themselves, so equal times are equal; ascending order puts
+                    // the newest first.
+                    if (!reverse) { return cmpTims2.CompareTo(cmpTims1); }
+                    else { return cmpTims1.CompareTo(cmpTims2); }
                 case 5: //フィールド"bit"を比較
                     int cmpBit1 = 0; //数値化
                     int cmpBit2 = 0;

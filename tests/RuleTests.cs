@@ -33,6 +33,21 @@ namespace ねとラジカセ_ {
             Assert.Equal("c,a,b", Names(list));
         }
 
+        [Fact]
+        public void StartTimeSortsNewestFirstAndKeepsEqualTimesInOrder() {
+            source a = Station("a", "", "2026/12/13 10:00:00"), b = Station("b", "", "2026/12/13 10:00:00");
+            for (int i = 0; i < 10000; i++) {
+                Assert.Equal(0, new ItemComparer(4, false).Compare(a, b));
+                Assert.Equal(0, new ItemComparer(4, true).Compare(a, b));
+            }
+            string old = "2026/12/12 09:00:00", now = "2026/12/13 11:00:00";
+            source[] list = { Station("old1", "", old), Station("new1", "", now), Station("old2", "", old), Station("new2", "", now) };
+            Sort.ShakerSort(list, new ItemComparer(4, false));
+            Assert.Equal("new1,new2,old1,old2", Names(list));
+            Sort.ShakerSort(list, new ItemComparer(4, true));
+            Assert.Equal("old1,old2,new1,new2", Names(list));
+        }
+
         /// <summary>Records s from a server on this machine with a writer of its own, until the stream ends.</summary>
         private static void Record(string dir, source s) {
             DataWriter dw = new DataWriter();
