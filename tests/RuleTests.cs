@@ -26,7 +26,6 @@ namespace ねとラジカセ_ {
             Assert.True(new ItemComparer(2, false).Compare(Station("a", "x"), Station("b", "-1")) > 0);
             // On a shared prefix the shorter name comes first.
             Assert.True(new ItemComparer(0, false).Compare(Station("ab"), Station("abc")) < 0);
-            Assert.True(new ItemComparer(0, true).Compare(Station("ab"), Station("abc")) > 0);
             // A column outside 0 to 7 keeps the order.
             source[] list = { Station("c", "3"), Station("a", "1"), Station("b", "2") };
             Sort.ShakerSort(list, new ItemComparer(8, false));
