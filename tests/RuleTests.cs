@@ -106,5 +106,23 @@ namespace ねとラジカセ_ {
             do { dw.End(); } while (!writer.Join(100));
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, File.ReadAllBytes(file));
         }
+
+        [Fact]
+        public void WriterKeepsEveryChunkFromStationsRecordingAtOnce() {
+            string dir = JobTests.NewDir();
+            DataWriter dw = new DataWriter();
+            Thread writer = new Thread(dw.FileWrite);
+            writer.Start();
+            // Waits until the writer runs, because a FileWrite that starts after a warning writes nothing.
+            dw.Enqueue(new WriteQueue { FileName = Path.Combine(dir, "first.mp3"), Data = new byte[1] });
+            while (!File.Exists(Path.Combine(dir, "first.mp3"))) { Thread.Sleep(10); }
+            Thread[] recs = Enumerable.Range(0, 4).Select(n => new Thread(delegate () {
+                for (int i = 0; i < 20000; i++) { dw.Enqueue(new WriteQueue { FileName = Path.Combine(dir, n + ".mp3"), Data = new byte[1] }); }
+            })).ToArray();
+            foreach (Thread t in recs) { t.Start(); }
+            foreach (Thread t in recs) { t.Join(); }
+            do { dw.End(); } while (!writer.Join(100));
+            Assert.All(recs.Select((t, n) => new FileInfo(Path.Combine(dir, n + ".mp3")).Length), length => Assert.Equal(20000, length));
+        }
     }
 }
