@@ -34,15 +34,15 @@ namespace ねとラジカセ_ {
             get {
                 switch (cap) {
                     case 512:
-                        return (BufferCapacity)BufferCapacity.Buffer512;
+                        return BufferCapacity.Buffer512;
                     case 1024:
-                        return (BufferCapacity)BufferCapacity.Buffer1024;
+                        return BufferCapacity.Buffer1024;
                     case 2048:
-                        return (BufferCapacity)BufferCapacity.Buffer2048;
+                        return BufferCapacity.Buffer2048;
                     case 4096:
-                        return (BufferCapacity)BufferCapacity.Buffer4096;
+                        return BufferCapacity.Buffer4096;
                     default:
-                        return (BufferCapacity)BufferCapacity.Buffer4096;
+                        return BufferCapacity.Buffer4096;
                 }
             }
             // An undefined enum value leaves the current capacity unchanged.
