@@ -162,7 +162,7 @@ namespace ねとラジカセ_ {
                 MemoryStream ms = new MemoryStream();
                 try {
                     // cap is in KB, so the threshold is in bytes: 512 gives 524288.
-                    int sleep = cap * 1024;
+                    int threshold = cap * 1024;
                     // Sized to about one second of audio, taking bitrate as kbps: 128 kbps gives
                     // 32768 bytes.
                     byte[] data = new byte[bitrate * 256];  //受信バッファ
@@ -172,7 +172,7 @@ namespace ねとラジカセ_ {
                         ms.Write(data, 0, length);
                         // The buffer is copied and handed to the writer, then replaced, so the
                         // writer never sees a stream that is still growing.
-                        if (ms.Length > sleep) {
+                        if (ms.Length > threshold) {
                             WriteQueue wq = new WriteQueue();
                             wq.FileName = path;
                             wq.Data = ms.ToArray();
