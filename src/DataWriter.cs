@@ -78,7 +78,7 @@ namespace ねとラジカセ_ {
                 }
                 else {
                     // Polls every half second when idle.
-                    System.Threading.Thread.Sleep(500);
+                    Thread.Sleep(500);
                 }
             }
         }

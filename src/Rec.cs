@@ -178,7 +178,7 @@ namespace ねとラジカセ_ {
                             wq.Data = ms.ToArray();
                             ms.Close();
                             dw.Enqueue(wq);
-                            ms = new System.IO.MemoryStream();
+                            ms = new MemoryStream();
                         }
                     }
                     // Whatever is left after stopping or end of stream is flushed as well, so the
@@ -189,7 +189,7 @@ namespace ねとラジカセ_ {
                         wq.Data = ms.ToArray();
                         ms.Close();
                         dw.Enqueue(wq);
-                        ms = new System.IO.MemoryStream();
+                        ms = new MemoryStream();
                     }
                 }
                 finally {
