@@ -110,8 +110,8 @@ namespace ねとラジカセ_ {
         /// Compares character codes ordinal-wise, ignoring culture; a null string throws.
         /// </summary>
         private int Compare(string x, string y) {
-            int temp = Math.Min(x.Length, y.Length);
-            for (int i = 0; i < temp; i++) {
+            int minLength = Math.Min(x.Length, y.Length);
+            for (int i = 0; i < minLength; i++) {
                 if (x[i] != y[i]) {
                     return x[i] - y[i];
                 }
