@@ -8,7 +8,7 @@ namespace ねとラジカセ_ {
     /// <summary>エンキューされたByte配列をファイルに書き込む</summary>
     class DataWriter {
         private Queue<WriteQueue> queue = new Queue<WriteQueue>();
-        private bool inf;
+        private bool running;
         private bool queueOver;
         private bool bufferOver;
         private int buffer;
@@ -40,7 +40,7 @@ namespace ねとラジカセ_ {
 
         /// <summary>キューからデータを取り出して書く処理を終了する</summary>
         public void End() {
-            inf = false;
+            running = false;
         }
 
         /// <summary>キューの中のデータが全て書くまで排出し続ける</summary>
@@ -51,12 +51,12 @@ namespace ねとラジカセ_ {
                 if (NowWriting != null) { NowWriting(this, EventArgs.Empty); }
                 return;
             }
-            inf = true;
+            running = true;
             bufferOver = false;
             queueOver = false;
             // Runs until End is called and the queue is empty, so data queued before End is still
             // written.
-            while (inf || queue.Count > 0) {
+            while (running || queue.Count > 0) {
                 if (queue.Count > 0) {
                     WriteQueue dq;
                     lock (queue) {
