@@ -21,8 +21,8 @@ namespace ねとラジカセ_ {
             // Bidirectional bubble sort; it is stable, because only strictly out-of-order
             // neighbours are swapped.
             int begin = 0;
-            // An empty array gives end -1; begin is 0, so the first pass does nothing and begin
-            // becomes -1, ending the loop.
+            // An empty array gives end -1; the first pass does nothing and sets end to 0, equal to
+            // begin, ending the loop.
             int end = array.Length - 1;
             do {
                 int w = begin;

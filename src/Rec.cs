@@ -163,7 +163,7 @@ namespace ねとラジカセ_ {
                 try {
                     // cap is in KB, so the threshold is in bytes: 512 gives 524288.
                     int threshold = cap * 1024;
-                    // Sized to about one second of audio, taking bitrate as kbps: 128 kbps gives
+                    // Sized to about two seconds of audio, taking bitrate as kbps: 128 kbps gives
                     // 32768 bytes.
                     byte[] data = new byte[bitrate * 256];  //受信バッファ
                     int length = 0;                         //データサイズ
